@@ -1,7 +1,6 @@
 // Stands in for the Windows service manager where there is none: each installed service is a file
 // named after the service, holding Stopped or Running, in the folder that SERVICES_DIR names
 // ("services" here when it is unset).
-using System;
 using System.IO;
 using System.Linq;
 
