@@ -33,7 +33,14 @@ namespace KeepServicesAlive
                     if (service.Status != ServiceControllerStatus.Stopped)
                         continue;
                     Logger.Info("Start " + service.ServiceName);
-                    service.Start();
+                    try
+                    {
+                        service.Start();
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Error(e.Message);
+                    }
                 }
                 if (serviceNames.Any())
                 {
@@ -42,8 +49,7 @@ namespace KeepServicesAlive
             }
             catch (Exception e)
             {
-                // Failures are logged rather than rethrown, so the remaining services in the loop
-                // are skipped for this run.
+                // Other failures are logged rather than rethrown.
                 Logger.Fatal(e.Message, e);
             }
         }

@@ -1,6 +1,6 @@
-// Stands in for the Windows service manager where there is none: each installed service is a file
-// named after the service, holding Stopped or Running, in the folder that SERVICES_DIR names
-// ("services" here when it is unset).
+// Stands in for the Windows service manager: each installed service is a file named after the
+// service, holding Stopped or Running, in the folder that SERVICES_DIR names ("services" when it
+// is unset). A read-only file is a disabled service, which fails to start.
 using System.IO;
 using System.Linq;
 
@@ -34,6 +34,8 @@ namespace System.ServiceProcess
 
         public void Start()
         {
+            if (new FileInfo(path).IsReadOnly)
+                throw new InvalidOperationException("Cannot start service " + ServiceName);
             File.WriteAllText(path, ServiceControllerStatus.Running.ToString());
         }
     }

@@ -1,5 +1,5 @@
-// Stands in for the Windows Task Scheduler where there is none: each registered task is a text
-// file named after the task, in the folder that TASKS_DIR names ("tasks" here when it is unset).
+// Stands in for the Windows Task Scheduler: each registered task is a text file named after the
+// task, in the folder that TASKS_DIR names ("tasks" when it is unset).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -55,16 +55,16 @@ namespace KeepServicesAlive.Tests
             File.WriteAllText(Path.Combine(services, "Alpha"), "Stopped");
             File.WriteAllText(Path.Combine(services, "Beta"), "Stopped");
             File.WriteAllText(Path.Combine(services, "Gamma"), "Running");
+            File.SetAttributes(Path.Combine(services, "Beta"), FileAttributes.ReadOnly);
             var list = "/ Alpha\n: x\n  # x\n' x\n\nAlpha first of all\nBeta\nGamma\nAlpha\nMissingOne\nMissingTwo\n";
 
             Assert.Equal(0, Run(list, services, NewFolder()));
             Assert.Equal("Running", File.ReadAllText(Path.Combine(services, "Alpha")));
-            Assert.Equal("Running", File.ReadAllText(Path.Combine(services, "Beta")));
             var lines = File.ReadAllLines(Log);
             Assert.All(lines, l => Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d,\d{3} \S", l));
             var messages = lines.Select(l => l.Split(' ', 3)[2]).ToList();
-            Assert.Equal(new[] { "Start Alpha", "Start Beta" }, messages.Take(2).Order());
-            Assert.Equal(new[] { "Services not found on this machine: MissingOne, MissingTwo" }, messages.Skip(2));
+            Assert.Equal(new[] { "Cannot start service Beta", "Start Alpha", "Start Beta" }, messages.Take(3).Order());
+            Assert.Equal(new[] { "Services not found on this machine: MissingOne, MissingTwo" }, messages.Skip(3));
         }
 
         [Fact]
