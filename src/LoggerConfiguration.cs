@@ -6,7 +6,7 @@ namespace KeepServicesAlive
     {
         public static void Configure(string path)
         {
-            var logger = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
+            var hierarchy = (log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository();
 
             var patternLayout = new log4net.Layout.PatternLayout
             {
@@ -27,12 +27,12 @@ namespace KeepServicesAlive
                 StaticLogFileName = true,
             };
             appender.ActivateOptions();
-            logger.Root.AddAppender(appender);
+            hierarchy.Root.AddAppender(appender);
             
-            logger.Root.Level = log4net.Core.Level.Info;
+            hierarchy.Root.Level = log4net.Core.Level.Info;
             // Marking the repository configured stops log4net from treating it as unconfigured and
             // ignoring the added appender.
-            logger.Configured = true;
+            hierarchy.Configured = true;
         }
     }
 }
