@@ -65,11 +65,11 @@ namespace KeepServicesAlive
                 var task = ts.NewTask();
                 task.RegistrationInfo.Description = "Check services and start them if necessary";
                 task.Triggers.Add(
-                    new DailyTrigger(1)
+                    new DailyTrigger
                     {
                         StartBoundary = new DateTime(2000, 1, 1, 0, 0, 0),
                         DaysInterval = 1,
-                        Repetition = new RepetitionPattern(new TimeSpan(0, 11, 25), new TimeSpan(0, 24 * 60 - 1, 0), false),
+                        Repetition = new RepetitionPattern(new TimeSpan(0, 11, 25), new TimeSpan(0, 24 * 60 - 1, 0)),
                     });
                 task.Actions.Add(new ExecAction(Path.ChangeExtension(GetAssemblyFullPath(), "exe")));
                 ts.RootFolder.RegisterTaskDefinition("KeepServicesAlive", task);

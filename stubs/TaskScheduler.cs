@@ -64,11 +64,6 @@ namespace Microsoft.Win32.TaskScheduler
 
     public class DailyTrigger
     {
-        public DailyTrigger(short daysInterval)
-        {
-            DaysInterval = daysInterval;
-        }
-
         public DateTime StartBoundary { get; set; }
         public short DaysInterval { get; set; }
         public RepetitionPattern Repetition { get; set; }
@@ -76,7 +71,7 @@ namespace Microsoft.Win32.TaskScheduler
 
     public class RepetitionPattern
     {
-        public RepetitionPattern(TimeSpan interval, TimeSpan duration, bool stopAtDurationEnd)
+        public RepetitionPattern(TimeSpan interval, TimeSpan duration)
         {
             Interval = interval;
             Duration = duration;
